@@ -233,3 +233,21 @@ public sealed record ProAiOption(string Id, string Label, string? Hint)
     public static ProAiOption FromJson(JsonElement j) =>
         new(JsonUtil.S(j, "id"), JsonUtil.S(j, "label", JsonUtil.S(j, "id")), JsonUtil.SOrNull(j, "hint"));
 }
+
+/// <summary>Таксономия ProAI: стили, темпы и акценты, из которых выбирает реплика диалога.</summary>
+public sealed record ProAiOptions(
+    IReadOnlyList<ProAiOption> Styles,
+    IReadOnlyList<ProAiOption> Paces,
+    IReadOnlyList<ProAiOption> Accents)
+{
+    /// <summary>
+    /// Non-object entries of "styles", "paces" and "accents" are dropped; a missing array gives an
+    /// empty list.
+    /// </summary>
+    public static ProAiOptions FromJson(JsonElement j) => new(
+        Options(j, "styles"), Options(j, "paces"), Options(j, "accents"));
+
+    private static List<ProAiOption> Options(JsonElement j, string name) =>
+        JsonUtil.Arr(j, name).Where(e => e.ValueKind == JsonValueKind.Object)
+            .Select(ProAiOption.FromJson).ToList();
+}
