@@ -38,6 +38,7 @@ public sealed class ApiException : Exception
         {
             using var doc = JsonDocument.Parse(body);
             var root = doc.RootElement;
+            if (root.ValueKind != JsonValueKind.Object) return null;
             // "detail" wins over "message" whatever its JSON kind; a non-string, non-array value
             // is shown as its raw JSON.
             if (root.TryGetProperty("detail", out var detail))

@@ -15,6 +15,7 @@ public class ModelTests
     [InlineData("Bad Gateway ", 502, null, "Bad Gateway")]
     [InlineData("", 401, "Сессия истекла", "Сессия истекла")]
     [InlineData("""{"message":5}""", 404, null, "Не найдено")]
+    [InlineData("""["oops"]""", 400, null, "Ошибка запроса")]
     [InlineData("", 503, null, "Сервер временно недоступен")]
     [InlineData("", 418, null, "Ошибка запроса")]
     public void Error_body_becomes_a_user_message(string body, int status, string? fallback, string expected)
