@@ -22,7 +22,7 @@ public static class AppConfig
         Environment.GetEnvironmentVariable("OBVEMEX_APP_SECRET"), DefaultAppSecret);
 
     private static string FirstNonEmpty(string? a, string b)
-        => !string.IsNullOrWhiteSpace(a) ? a!.Trim().TrimEnd('/') : b;
+        => !string.IsNullOrWhiteSpace(a) ? a.Trim().TrimEnd('/') : b;
 
     public static readonly int[] PauseMs = [300, 550, 1000, 1500];
     public static readonly double[] Speeds = [0.8, 0.9, 1.0, 1.1, 1.25, 1.5];

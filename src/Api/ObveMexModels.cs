@@ -71,7 +71,7 @@ public sealed record PaymentCreateResult(
         Dictionary<string, string> fields = post is { } p && JsonUtil.TryGet(p, "fields", out var f)
             ? JsonUtil.StringMap(f) : new();
 
-        string? launch = JsonUtil.S(j, "launch_url").Trim();
+        var launch = JsonUtil.S(j, "launch_url").Trim();
         return new PaymentCreateResult(
             post is { } q ? JsonUtil.S(q, "action", JsonUtil.S(j, "payment_url")) : JsonUtil.S(j, "payment_url"),
             fields,

@@ -53,7 +53,7 @@ public sealed record SupportThread(
     int                       Id,
     string                    Subject,
     string                    Status,
-    System.Collections.Generic.IReadOnlyList<SupportMessage> Messages)
+    IReadOnlyList<SupportMessage> Messages)
 {
     public bool   Closed      => Status == "closed";
     public string StatusLabel => Closed ? "Закрыто" : "В работе";
@@ -74,7 +74,7 @@ public sealed record SupportThread(
 
 /// <summary>Страница списка обращений (пагинация по 8 шт.).</summary>
 public sealed record SupportTicketPage(
-    System.Collections.Generic.IReadOnlyList<SupportTicket> Tickets,
+    IReadOnlyList<SupportTicket> Tickets,
     int Page,
     int Pages,
     int Total,
